@@ -1,0 +1,632 @@
+using System;
+using System.ComponentModel;
+using System.Text;
+using System.Drawing;  // Point
+using System.IO.Ports;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace Scoreboard
+{
+  public partial class ScbdForm : Form
+  {
+    private const uint WM_NCLBUTTONDOWN = 0xA1;
+    private const uint HTCAPTION = 2;
+
+    [DllImport("user32.dll")]
+    private static extern IntPtr SendMessageW(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+    private SerialPort serialPort1;
+
+    IContainer components;
+
+    ushort     m_numLanes;
+    ushort     m_numColumns;
+    ushort     m_numNameChars;
+    ushort     m_numClubChars;
+
+    bool m_bLane0;
+    bool m_bEventHeat;
+    bool m_bEventName;
+    bool m_bHeadings;
+    bool m_bPlaceOrder;
+    bool m_bNames;
+    bool m_bCountries;
+    bool m_bClubs;
+    bool m_bCapitalize;
+
+    Color m_colorOdd;
+    Color m_colorEven;
+
+    private Label                   m_event;
+    private Label                   m_eventName;
+    private Label                   m_heat;
+
+    private Label[] m_laneHeading;
+    private Label[] m_placeHeading;
+    private Label[] m_timeHeading;
+    private Label[] m_nameHeading;
+    private Label[] m_clubHeading;
+
+    private Label[] m_lane;
+    private Label[] m_place;
+    private Label[] m_time;
+    private Label[] m_name;
+    private Label[] m_club;
+
+    private SwissParser m_pParser;
+
+    private FontFamily m_fontFamily;
+
+    public ScbdForm
+      ( String portName,
+        [MarshalAs(UnmanagedType.U1)] bool bUtf8,
+        ushort numLanes,
+        ushort numColumns,
+        ushort numNameChars,
+        ushort numClubChars,
+        [MarshalAs(UnmanagedType.U1)] bool bEventHeat,
+        [MarshalAs(UnmanagedType.U1)] bool bEventName,
+        [MarshalAs(UnmanagedType.U1)] bool bHeadings,
+        [MarshalAs(UnmanagedType.U1)] bool bLane0,
+        [MarshalAs(UnmanagedType.U1)] bool bPlaceOrder,
+        [MarshalAs(UnmanagedType.U1)] bool bNames,
+        [MarshalAs(UnmanagedType.U1)] bool bCountries,
+        [MarshalAs(UnmanagedType.U1)] bool bClubs,
+        [MarshalAs(UnmanagedType.U1)] bool bCapitalize,
+        [MarshalAs(UnmanagedType.U1)] bool bTransparent,
+        Point winPosition,
+        Size winSize,
+        Color foreColorOdd,
+        Color foreColorEven,
+        Color backColor
+        )
+    {
+      m_numLanes     = numLanes;
+      m_numColumns   = numColumns;
+      m_numNameChars = numNameChars;
+      m_numClubChars = numClubChars;
+
+      m_bLane0       = bLane0;
+      m_bEventHeat   = bEventHeat;
+      m_bEventName   = bEventName;
+      m_bHeadings    = bHeadings;
+      m_bPlaceOrder  = bPlaceOrder;
+      m_bNames       = bNames;
+      m_bCountries   = bCountries;
+      m_bClubs       = bClubs;
+      m_bCapitalize  = bCapitalize;
+
+      m_colorOdd     = foreColorOdd;
+      m_colorEven    = foreColorEven;
+
+      m_pParser      = new SwissParser(bLane0, bPlaceOrder,
+                                       numNameChars, numClubChars);
+
+      m_fontFamily   = null;
+
+      bool success = false;
+      try
+      {
+        InitializeComponent();
+
+        // transparency
+        if (bTransparent)
+        {
+          SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+          TransparencyKey = backColor;
+        }
+
+        ClientSize = winSize;
+        Location = winPosition;
+        ForeColor = foreColorOdd;
+        BackColor = backColor;
+
+        if (m_numLanes > 12)
+        {
+          m_numLanes = 12;
+        }
+
+        if (m_numColumns == 0)
+        {
+          m_numColumns = 1;
+        }
+
+        // setup COM port
+        serialPort1.PortName = portName;
+        serialPort1.Encoding = (bUtf8)
+          ? System.Text.Encoding.UTF8
+          : System.Text.Encoding.Default;
+
+        // create objects
+        initializeObjects();
+
+        // Initialize & open the serial port
+        initializeSerial();
+
+        success = true;
+      }
+      finally
+      {
+        if (!success)
+        {
+          base.Dispose(true);
+        }
+      }
+    }
+
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      try
+      {
+        if (disposing)
+        {
+          if (serialPort1.IsOpen)
+          {
+            serialPort1.Close();
+          }
+
+          if (components != null)
+          {
+            components.Dispose();
+          }
+        }
+      }
+      finally
+      {
+        base.Dispose(disposing);
+      }
+    }
+
+    unsafe private void InitializeComponent()
+    {
+      this.components = new System.ComponentModel.Container();
+      this.serialPort1 = new System.IO.Ports.SerialPort(this.components);
+      SuspendLayout();
+      //
+      // serialPort1
+      //
+      this.serialPort1.BaudRate = 9600;
+      this.serialPort1.Parity = System.IO.Ports.Parity.None;
+      this.serialPort1.ReadBufferSize = 4096;
+      this.serialPort1.Handshake = System.IO.Ports.Handshake.None;
+      this.serialPort1.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(this.serialPort1_DataReceived);
+      //
+      // ScbdForm
+      //
+      this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+      this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+      this.BackColor = Color.Black;
+      this.ClientSize = new System.Drawing.Size(350, 400);
+      this.ForeColor = Color.White;
+      this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+      this.Name = "ScbdForm";
+      this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+      this.Text = new string(LangSupport.getPtr(LangSupport.eSelector.banner));
+
+      this.MouseClick += new MouseEventHandler(this.ScbdForm_MouseClick);
+      this.Resize += new System.EventHandler(this.ScbdForm_Resize);
+      this.ResumeLayout(false);
+    }
+
+    unsafe private void initializeObjects()
+    {
+      Padding margin = new Padding(1,1,1,1);
+
+      String sLaneIdx;
+
+      ushort idx;
+      ushort lastLaneIdx = (ushort)(m_numLanes + 1);
+
+      if (m_bEventHeat)
+      {
+        m_event = new Label();
+        m_event.Margin = margin;
+        m_event.Paint += new PaintEventHandler(eventPaint);
+        m_event.Text = new string(LangSupport.getPtr(LangSupport.eSelector.sampleEvent));
+
+        m_heat = new Label();
+        m_heat.Margin = margin;
+        m_heat.Paint += new PaintEventHandler(heatPaint);
+        m_heat.Text = new string(LangSupport.getPtr(LangSupport.eSelector.sampleHeat));
+      }
+
+      if (m_bEventName)
+      {
+        m_eventName = new Label();
+        m_eventName.Margin = margin;
+        m_eventName.Paint += new PaintEventHandler(eventNamePaint);
+        m_eventName.TextAlign = ContentAlignment.TopCenter;
+        m_eventName.Text = "";
+      }
+
+      if (m_bHeadings)
+      {
+        ushort ui = m_numColumns;
+        m_laneHeading  = new Label[ui];
+        m_placeHeading = new Label[ui];
+        m_timeHeading  = new Label[ui];
+        if (m_bNames)
+        {
+          m_nameHeading = new Label[ui];
+        }
+        if (m_bCountries || m_bClubs)
+        {
+          m_clubHeading = new Label[ui];
+        }
+
+        for (idx = 0; idx < m_numColumns; ++idx)
+        {
+          m_laneHeading[idx]    = new Label();
+          m_placeHeading[idx]   = new Label();
+          m_timeHeading[idx]    = new Label();
+
+          m_laneHeading[idx].Margin    = margin;
+          m_placeHeading[idx].Margin   = margin;
+          m_timeHeading[idx].Margin    = margin;
+
+          m_laneHeading[idx].TextAlign  = ContentAlignment.TopRight;
+          m_placeHeading[idx].TextAlign = ContentAlignment.TopRight;
+          m_timeHeading[idx].TextAlign  = ContentAlignment.TopRight;
+
+          m_laneHeading[idx].Text  = new string(LangSupport.getPtr(LangSupport.eSelector.lane));
+          m_placeHeading[idx].Text = new string(LangSupport.getPtr(LangSupport.eSelector.place));
+          m_timeHeading[idx].Text  = new string(LangSupport.getPtr(LangSupport.eSelector.time));
+
+          if (m_bNames)
+          {
+            m_nameHeading[idx] = new Label();
+            m_nameHeading[idx].Margin = margin;
+            m_nameHeading[idx].Text   = new string(LangSupport.getPtr(LangSupport.eSelector.name));
+          }
+
+          if (m_bCountries || m_bClubs)
+          {
+            LangSupport.eSelector sel =
+              (m_bClubs)
+              ? LangSupport.eSelector.club
+              : LangSupport.eSelector.country;
+
+            m_clubHeading[idx] = new Label();
+            m_clubHeading[idx].Margin = margin;
+            m_clubHeading[idx].Text   = new string(LangSupport.getPtr(sel));
+          }
+        }
+      }
+
+      m_lane  = new Label[lastLaneIdx];
+      m_place = new Label[lastLaneIdx];
+      m_time  = new Label[lastLaneIdx];
+      if (m_bNames)
+      {
+        m_name = new Label[lastLaneIdx];
+      }
+      if (m_bCountries || m_bClubs)
+      {
+        m_club  = new Label[lastLaneIdx];
+      }
+
+      for (idx = 0; idx < lastLaneIdx; ++idx)
+      {
+        sLaneIdx = idx.ToString();
+
+        m_lane[idx]  = new Label();
+        m_lane[idx].Name = "L" + sLaneIdx;
+        m_lane[idx].Margin = margin;
+        m_lane[idx].TextAlign = ContentAlignment.TopRight;
+        m_lane[idx].Paint += new PaintEventHandler(lanePaint);
+
+        m_place[idx]  = new Label();
+        m_place[idx].Name = "P" + sLaneIdx;
+        m_place[idx].Margin = margin;
+        m_place[idx].TextAlign = ContentAlignment.TopRight;
+        m_place[idx].Paint += new PaintEventHandler(placePaint);
+
+        m_time[idx]  = new Label();
+        m_time[idx].Name = "T" + sLaneIdx;
+        m_time[idx].Margin = margin;
+        m_time[idx].TextAlign = ContentAlignment.TopRight;
+        m_time[idx].Paint += new PaintEventHandler(timePaint);
+
+        if (m_bNames)
+        {
+          m_name[idx]  = new Label();
+          m_name[idx].Name   = "N" + sLaneIdx;
+          m_name[idx].Margin = margin;
+          m_name[idx].Paint += new PaintEventHandler(namePaint);
+        }
+
+        if (m_bCountries || m_bClubs)
+        {
+          m_club[idx]  = new Label();
+          m_club[idx].Name   = "C" + sLaneIdx;
+          m_club[idx].Margin = margin;
+          m_club[idx].Paint += new PaintEventHandler(clubPaint);
+        }
+      }
+
+      setObjectPositions();
+
+      if (m_bEventHeat)
+      {
+        Controls.Add(m_event);
+        Controls.Add(m_heat);
+      }
+
+      if (m_bEventName)
+      {
+        Controls.Add(m_eventName);
+      }
+
+      if (m_bHeadings)
+      {
+        for (idx = 0; idx < m_numColumns; ++ idx)
+        {
+          Controls.Add(m_laneHeading[idx]);
+          Controls.Add(m_placeHeading[idx]);
+          Controls.Add(m_timeHeading[idx]);
+
+          if (m_bNames)
+          {
+            Controls.Add(m_nameHeading[idx]);
+          }
+          if (m_bCountries || m_bClubs)
+          {
+            Controls.Add(m_clubHeading[idx]);
+          }
+        }
+      }
+
+      for (idx = 0; idx < lastLaneIdx; ++ idx)
+      {
+        Controls.Add(m_lane[idx]);
+        Controls.Add(m_place[idx]);
+        Controls.Add(m_time[idx]);
+
+        if (m_bNames)
+        {
+          Controls.Add(m_name[idx]);
+        }
+        if (m_bCountries || m_bClubs)
+        {
+          Controls.Add(m_club[idx]);
+        }
+      }
+
+      PerformLayout();
+    }
+
+    // alternate even/odd row colors
+    unsafe private Color lineColor(bool* even)
+    {
+      bool lclEven = *even;
+      Color color = (lclEven)
+        ? m_colorEven
+        : m_colorOdd;
+      *even = !lclEven;
+
+      return color;
+    }
+
+    // resize event
+    private void ScbdForm_Resize(object sender, System.EventArgs e)
+    {
+      setObjectPositions();
+    }
+
+    // mouse click event -- allow moving w/o a border
+    unsafe private void ScbdForm_MouseClick(object sender, MouseEventArgs e)
+    {
+      Point p = e.Location;
+      IntPtr pointer = Handle;
+      int lparam = pointToLparam(p);
+      SendMessageW
+        ( pointer,
+          WM_NCLBUTTONDOWN, new IntPtr(HTCAPTION), new IntPtr(lparam));
+    }
+
+    // event specific PAINT method - there is one of these for
+    // each scoreboard line: line, place, time, name, & clubs
+    private void eventNamePaint(object sender, PaintEventArgs e)
+    {
+      if (m_bCapitalize)
+      {
+        m_eventName.Text = m_pParser.GetEventName().ToUpper();
+      }
+      else
+      {
+        m_eventName.Text = m_pParser.GetEventName();
+      }
+    }
+
+    unsafe private void eventPaint(object sender, PaintEventArgs e)
+    {
+       m_event.Text = new string(LangSupport.getPtr(LangSupport.eSelector.sampleEvent)) +
+                      m_pParser.GetEventNum();
+    }
+
+    unsafe private void heatPaint(object sender, PaintEventArgs e)
+    {
+      m_heat.Text = new string(LangSupport.getPtr(LangSupport.eSelector.sampleHeat)) +
+                    m_pParser.GetHeatNum();
+    }
+
+    private void lanePaint(object sender, PaintEventArgs e)
+    {
+      ushort idx = laneIdxFromLabel(sender);
+      if (m_numLanes >= idx)
+      {
+       m_lane[idx].Text = m_pParser.GetLane(idx);
+      }
+    }
+
+    private void placePaint(object sender, PaintEventArgs e)
+    {
+      ushort idx = laneIdxFromLabel(sender);
+      if (m_numLanes >= idx)
+      {
+       m_place[idx].Text = m_pParser.GetPlace(idx);
+      }
+    }
+
+    private void timePaint(object sender, PaintEventArgs e)
+    {
+      ushort idx = laneIdxFromLabel(sender);
+      if (m_numLanes >= idx)
+      {
+       m_time[idx].Text = m_pParser.GetTime(idx);
+      }
+    }
+
+    private void namePaint(object sender, PaintEventArgs e)
+    {
+      ushort idx = laneIdxFromLabel(sender);
+      if ((m_numLanes >= idx) &&
+          (m_name != null) &&
+          (m_name[idx] != null))
+      {
+        if (m_bCapitalize)
+        {
+          m_name[idx].Text = m_pParser.GetName(idx).ToUpper();
+        }
+        else
+        {
+          m_name[idx].Text = m_pParser.GetName(idx);
+        }
+      }
+    }
+
+    private void clubPaint(object sender, PaintEventArgs e)
+    {
+      ushort idx = laneIdxFromLabel(sender);
+      if ((m_numLanes >= idx) &&
+          (m_club != null) &&
+          (m_club[idx] != null))
+      {
+        if (m_bCapitalize)
+        {
+          m_club[idx].Text = m_pParser.GetClub(idx).ToUpper();
+        }
+        else
+        {
+          m_club[idx].Text = m_pParser.GetClub(idx);
+        }
+
+        // right justify if a numeric (hundredths value AND NOT splits)
+        // by default use left justify
+        if (isNumeric(m_club[idx].Text))
+        {
+          m_club[idx].TextAlign = ContentAlignment.TopRight;
+        }
+        else
+        {
+          m_club[idx].TextAlign = ContentAlignment.TopLeft;
+        }
+      }
+    }
+
+    private void updateLane
+      ( uint lane, // 1 based
+        [MarshalAs(UnmanagedType.U1)] bool laneChange,
+        [MarshalAs(UnmanagedType.U1)] bool placeChange,
+        [MarshalAs(UnmanagedType.U1)] bool timeChange
+        )
+    {
+      if (lane <= m_numLanes)
+      {
+        if (laneChange)
+        {
+          Label cur = m_lane[lane];
+          if (cur != null)
+          {
+            cur.Invalidate();
+          }
+        }
+        if (placeChange)
+        {
+          Label cur = m_place[lane];
+          if (cur != null)
+          {
+            cur.Invalidate();
+          }
+        }
+        if (timeChange)
+        {
+          Label cur = m_time[lane];
+          if (cur != null)
+          {
+            cur.Invalidate();
+          }
+        }
+      }
+    }
+
+    private void updateName(uint lane) // 1-based
+    {
+      if (lane <= m_numLanes)
+      {
+        if (m_name != null)
+        {
+          Label cur = m_name[lane];
+          if (cur != null)
+          {
+            cur.Invalidate();
+          }
+        }
+        if (m_club != null)
+        {
+          Label cur = m_club[lane];
+          if (cur != null)
+          {
+            cur.Invalidate();
+          }
+        }
+      }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    static bool isNumeric(String str)
+    {
+      if (String.IsNullOrEmpty(str))
+      {
+        return false;
+      }
+
+      for (int idx = 0; idx < str.Length; ++idx)
+      {
+        if (!Char.IsDigit(str[idx]))
+        {
+          return false;
+        }
+      }
+      return true;
+    }
+
+    private static ushort laneIdxFromLabel(Object sender)
+    {
+      return Convert.ToUInt16(((Label)sender).Name.Substring(1));
+    }
+
+    private static int pointToLparam(Point pt)
+    {
+      uint tempY = (uint)(pt.Y << 16);
+      return (pt.X & 0xffff) | (int)(tempY);
+    }
+
+    private String buildMaxString(int numChars, [MarshalAs(UnmanagedType.U1)] bool multiWord)
+    {
+      String source = "Tai, BabiloniaRandyGardnerMarkSpitzMichaelPhelpsKaterinaDewittIanThorpeAleksandrPopovPietervan den HoogenbandJohnnyWeissmuller";
+
+      String t1 = (multiWord)
+        ? source.Substring(0, numChars)
+        : source.Substring(5, numChars);
+
+      String res = t1;
+      if (m_bCapitalize)
+      {
+        res = t1.ToUpper();
+      }
+      return res;
+    }
+  }
+}

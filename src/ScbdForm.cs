@@ -396,6 +396,210 @@ namespace Scoreboard
       PerformLayout();
     }
 
+    // open the port; Mono's SerialPort never raises DataReceived, so there a timer reads it
+    private void initializeSerial()
+    {
+      serialPort1.Open();
+
+      if (Type.GetType("Mono.Runtime") != null)
+      {
+        Timer timer = new Timer(components);
+        timer.Interval = 50;
+        timer.Tick += delegate
+        {
+          if (serialPort1.BytesToRead > 0)
+          {
+            serialPort1_DataReceived(serialPort1, null);
+          }
+        };
+        timer.Start();
+      }
+    }
+
+    // serial port event -- each char to the parser, then repaint what each message changed
+    unsafe private void serialPort1_DataReceived(object sender, SerialDataReceivedEventArgs e)
+    {
+      String data = serialPort1.ReadExisting();
+      bool eventChange, heatChange, laneChange, placeChange, timeChange, nameChange;
+      uint line;
+
+      foreach (char chr in data)
+      {
+        SwissParser.ProcessRcvChr(chr, &eventChange, &heatChange, &laneChange,
+                                  &placeChange, &timeChange, &nameChange, &line);
+        if (eventChange || heatChange || laneChange || placeChange || timeChange || nameChange)
+        {
+          if (InvokeRequired)  // DataReceived comes on a worker thread
+          {
+            BeginInvoke(new Action<bool, bool, bool, bool, bool, bool, uint>(updateBoard),
+                        eventChange, heatChange, laneChange, placeChange, timeChange, nameChange, line);
+          }
+          else
+          {
+            updateBoard(eventChange, heatChange, laneChange, placeChange, timeChange, nameChange, line);
+          }
+        }
+      }
+    }
+
+    // repaint what the parser reports changed -- on the form's own thread
+    private void updateBoard
+      ( [MarshalAs(UnmanagedType.U1)] bool eventChange,
+        [MarshalAs(UnmanagedType.U1)] bool heatChange,
+        [MarshalAs(UnmanagedType.U1)] bool laneChange,
+        [MarshalAs(UnmanagedType.U1)] bool placeChange,
+        [MarshalAs(UnmanagedType.U1)] bool timeChange,
+        [MarshalAs(UnmanagedType.U1)] bool nameChange,
+        uint line)
+    {
+      if (eventChange && (m_event != null))
+      {
+        m_event.Invalidate();
+      }
+      if (eventChange && (m_eventName != null))
+      {
+        m_eventName.Invalidate();
+      }
+      if (heatChange && (m_heat != null))
+      {
+        m_heat.Invalidate();
+      }
+
+      // a line past the parser's last: every line changed
+      uint first = (line < SwissParser.MAX_LINES) ? line : 0;
+      uint last  = (line < SwissParser.MAX_LINES) ? line : m_numLanes;
+      for (uint lane = first; lane <= last; ++lane)
+      {
+        updateLane(lane, laneChange, placeChange, timeChange);
+        if (nameChange)
+        {
+          updateName(lane);
+        }
+      }
+    }
+
+    // lay out the board: the header lines, then the rows split over the columns
+    unsafe private void setObjectPositions()
+    {
+      if (m_lane == null)  // resized before the labels are created
+      {
+        return;
+      }
+
+      if (m_fontFamily == null)
+      {
+        m_fontFamily = FontFamily.GenericSansSerif;
+      }
+
+      ushort firstRow = (ushort)((m_bLane0) ? 0 : 1);
+      int numRows = m_numLanes + 1 - firstRow;
+      int rowsPerColumn = (numRows + m_numColumns - 1) / m_numColumns;
+      int numLines = rowsPerColumn +
+                     ((m_event != null) ? 1 : 0) +
+                     ((m_eventName != null) ? 1 : 0) +
+                     ((m_laneHeading != null) ? 1 : 0);
+      int width = ClientSize.Width;
+      int rowHeight = ClientSize.Height / numLines;
+      int columnWidth = width / m_numColumns;
+
+      // each field's widest text, at a font of 100 pixels
+      Label[][] fields   = { m_lane, m_place, m_time, m_name, m_club };
+      Label[][] headings = { m_laneHeading, m_placeHeading, m_timeHeading, m_nameHeading, m_clubHeading };
+      String[]  widest   = { "00", "00", "00:00.00",
+                             buildMaxString(m_numNameChars, true),
+                             buildMaxString(m_numClubChars, false) };
+      float[] fieldWidth = new float[fields.Length];
+      float totalWidth = 0;
+      Font font = new Font(m_fontFamily, 100, GraphicsUnit.Pixel);
+      float gap = TextRenderer.MeasureText("0", font).Width;  // between fields
+      for (int f = 0; f < fields.Length; ++f)
+      {
+        if (fields[f] != null)
+        {
+          fieldWidth[f] = TextRenderer.MeasureText(widest[f], font).Width;
+          if (headings[f] != null)
+          {
+            fieldWidth[f] = Math.Max(fieldWidth[f], TextRenderer.MeasureText(headings[f][0].Text, font).Width);
+          }
+          fieldWidth[f] += gap;
+          totalWidth += fieldWidth[f];
+        }
+      }
+
+      // one font: a row fits its height, and every field its text across a column
+      float size = Math.Min(100f * rowHeight / font.Height, 100f * columnWidth / totalWidth);
+      font.Dispose();
+      font = new Font(m_fontFamily, Math.Max(size, 1f), GraphicsUnit.Pixel);
+
+      // each field's left edge in a column, in proportion to its text
+      int[] fieldX = new int[fields.Length + 1];
+      float sum = 0;
+      for (int f = 0; f < fields.Length; ++f)
+      {
+        fieldX[f] = (int)(columnWidth * sum / totalWidth);
+        sum += fieldWidth[f];
+      }
+      fieldX[fields.Length] = columnWidth;
+      int pad = (int)(columnWidth * gap / 2 / totalWidth);  // half the gap on each side
+
+      int y = 0;
+      if (m_event != null)
+      {
+        placeLabel(m_event, font, ForeColor, 0, y, width / 2, rowHeight);
+        placeLabel(m_heat, font, ForeColor, width / 2, y, width - width / 2, rowHeight);
+        m_heat.TextAlign = ContentAlignment.TopRight;
+        y += rowHeight;
+      }
+      if (m_eventName != null)
+      {
+        placeLabel(m_eventName, font, ForeColor, 0, y, width, rowHeight);
+        y += rowHeight;
+      }
+      for (int column = 0; (m_laneHeading != null) && (column < m_numColumns); ++column)
+      {
+        for (int f = 0; f < fields.Length; ++f)
+        {
+          if (headings[f] != null)
+          {
+            placeLabel(headings[f][column], font, ForeColor, column * columnWidth + fieldX[f] + pad, y,
+                       fieldX[f + 1] - fieldX[f] - 2 * pad, rowHeight);
+          }
+        }
+      }
+      if (m_laneHeading != null)
+      {
+        y += rowHeight;
+      }
+
+      // the rows, top to bottom then the next column; row 0 only with a lane 0
+      bool even = false;
+      for (int row = 0; row < numRows; ++row)
+      {
+        int column = row / rowsPerColumn;
+        if (0 == row % rowsPerColumn)
+        {
+          even = false;
+        }
+        Color color = lineColor(&even);
+        for (int f = 0; f < fields.Length; ++f)
+        {
+          if (fields[f] != null)
+          {
+            placeLabel(fields[f][firstRow + row], font, color, column * columnWidth + fieldX[f] + pad,
+                       y + (row % rowsPerColumn) * rowHeight, fieldX[f + 1] - fieldX[f] - 2 * pad, rowHeight);
+            fields[f][0].Visible = m_bLane0;
+          }
+        }
+      }
+    }
+
+    private static void placeLabel(Label label, Font font, Color color, int x, int y, int width, int height)
+    {
+      label.Font = font;
+      label.ForeColor = color;
+      label.SetBounds(x, y, width, height);
+    }
+
     // alternate even/odd row colors
     unsafe private Color lineColor(bool* even)
     {

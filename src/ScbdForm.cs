@@ -555,19 +555,19 @@ namespace Scoreboard
         placeLabel(m_eventName, font, ForeColor, 0, y, width, rowHeight);
         y += rowHeight;
       }
-      for (int column = 0; (m_laneHeading != null) && (column < m_numColumns); ++column)
-      {
-        for (int f = 0; f < fields.Length; ++f)
-        {
-          if (headings[f] != null)
-          {
-            placeLabel(headings[f][column], font, ForeColor, column * columnWidth + fieldX[f] + pad, y,
-                       fieldX[f + 1] - fieldX[f] - 2 * pad, rowHeight);
-          }
-        }
-      }
       if (m_laneHeading != null)
       {
+        for (int column = 0; column < m_numColumns; ++column)
+        {
+          for (int f = 0; f < fields.Length; ++f)
+          {
+            if (headings[f] != null)
+            {
+              placeLabel(headings[f][column], font, ForeColor, column * columnWidth + fieldX[f] + pad, y,
+                         fieldX[f + 1] - fieldX[f] - 2 * pad, rowHeight);
+            }
+          }
+        }
         y += rowHeight;
       }
 
@@ -587,8 +587,14 @@ namespace Scoreboard
           {
             placeLabel(fields[f][firstRow + row], font, color, column * columnWidth + fieldX[f] + pad,
                        y + (row % rowsPerColumn) * rowHeight, fieldX[f + 1] - fieldX[f] - 2 * pad, rowHeight);
-            fields[f][0].Visible = m_bLane0;
           }
+        }
+      }
+      foreach (Label[] field in fields)
+      {
+        if (field != null)
+        {
+          field[0].Visible = m_bLane0;
         }
       }
     }

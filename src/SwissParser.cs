@@ -582,7 +582,7 @@ namespace Scoreboard
           for (idx = 0; idx < MAX_LINES; ++idx)
           {
             uint shown;
-            if (UInt32.TryParse(m_Line[idx].sLane, out shown) && (shown == lane))
+            if (laneLine(m_Line[idx].sLane, out shown) && (shown == lane))
             {
               updateName(idx);
               *nameChange = true;

@@ -204,7 +204,7 @@ namespace Scoreboard
       this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
       this.Text = new string(LangSupport.getPtr(LangSupport.eSelector.banner));
 
-      this.MouseClick += new MouseEventHandler(this.ScbdForm_MouseClick);
+      this.MouseDown += new MouseEventHandler(this.ScbdForm_MouseDown);
       this.Resize += new System.EventHandler(this.ScbdForm_Resize);
       this.ResumeLayout(false);
     }
@@ -624,12 +624,13 @@ namespace Scoreboard
       setObjectPositions();
     }
 
-    // mouse click event -- allow moving w/o a border
-    unsafe private void ScbdForm_MouseClick(object sender, MouseEventArgs e)
+    // mouse down event -- allow moving w/o a border
+    unsafe private void ScbdForm_MouseDown(object sender, MouseEventArgs e)
     {
       Point p = e.Location;
       IntPtr pointer = Handle;
       int lparam = pointToLparam(p);
+      Capture = false;
       SendMessageW
         ( pointer,
           WM_NCLBUTTONDOWN, new IntPtr(HTCAPTION), new IntPtr(lparam));

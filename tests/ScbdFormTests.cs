@@ -130,8 +130,11 @@ public class ScbdFormTests : IDisposable
   {
     using (ScbdForm form = board(Port, 1, false, new Size(640, 480)))
     {
-      MethodInfo onClick = typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance);
-      onClick.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 20, 0) });
+      // the drag starts while the button is down: the capture a press takes must go before it
+      form.Capture = true;
+      MethodInfo onDown = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+      onDown.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 20, 0) });
+      Assert.False(form.Capture);
     }
   }
 }

@@ -109,7 +109,7 @@ namespace Scoreboard
 
         ++idx;
 
-      } while (idx < 14);
+      } while (idx < MAX_LINES);
     }
 
     // process each char
@@ -274,7 +274,7 @@ namespace Scoreboard
 
         ++idx;
 
-      } while (idx < 14);
+      } while (idx < MAX_LINES);
 
       m_placeOrder = false;
     }
@@ -292,7 +292,7 @@ namespace Scoreboard
       lane = 0;
 
       if (UInt32.TryParse(lineData.sLane, out lane) &&
-          (lane < 14))
+          (lane < MAX_LINES))
       {
         lineData.sName = m_Name[lane];
         lineData.sClub = m_Club[lane];

@@ -60,21 +60,21 @@ namespace Scoreboard
 
     public ScbdForm
       ( String portName,
-        [MarshalAs(UnmanagedType.U1)] bool bUtf8,
+        bool bUtf8,
         ushort numLanes,
         ushort numColumns,
         ushort numNameChars,
         ushort numClubChars,
-        [MarshalAs(UnmanagedType.U1)] bool bEventHeat,
-        [MarshalAs(UnmanagedType.U1)] bool bEventName,
-        [MarshalAs(UnmanagedType.U1)] bool bHeadings,
-        [MarshalAs(UnmanagedType.U1)] bool bLane0,
-        [MarshalAs(UnmanagedType.U1)] bool bPlaceOrder,
-        [MarshalAs(UnmanagedType.U1)] bool bNames,
-        [MarshalAs(UnmanagedType.U1)] bool bCountries,
-        [MarshalAs(UnmanagedType.U1)] bool bClubs,
-        [MarshalAs(UnmanagedType.U1)] bool bCapitalize,
-        [MarshalAs(UnmanagedType.U1)] bool bTransparent,
+        bool bEventHeat,
+        bool bEventName,
+        bool bHeadings,
+        bool bLane0,
+        bool bPlaceOrder,
+        bool bNames,
+        bool bCountries,
+        bool bClubs,
+        bool bCapitalize,
+        bool bTransparent,
         Point winPosition,
         Size winSize,
         Color foreColorOdd,
@@ -155,7 +155,7 @@ namespace Scoreboard
       }
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected override void Dispose(bool disposing)
     {
       try
       {
@@ -444,12 +444,12 @@ namespace Scoreboard
 
     // repaint what the parser reports changed -- on the form's own thread
     private void updateBoard
-      ( [MarshalAs(UnmanagedType.U1)] bool eventChange,
-        [MarshalAs(UnmanagedType.U1)] bool heatChange,
-        [MarshalAs(UnmanagedType.U1)] bool laneChange,
-        [MarshalAs(UnmanagedType.U1)] bool placeChange,
-        [MarshalAs(UnmanagedType.U1)] bool timeChange,
-        [MarshalAs(UnmanagedType.U1)] bool nameChange,
+      ( bool eventChange,
+        bool heatChange,
+        bool laneChange,
+        bool placeChange,
+        bool timeChange,
+        bool nameChange,
         uint line)
     {
       if (eventChange && (m_event != null))
@@ -738,9 +738,9 @@ namespace Scoreboard
 
     private void updateLane
       ( uint lane, // 1 based
-        [MarshalAs(UnmanagedType.U1)] bool laneChange,
-        [MarshalAs(UnmanagedType.U1)] bool placeChange,
-        [MarshalAs(UnmanagedType.U1)] bool timeChange
+        bool laneChange,
+        bool placeChange,
+        bool timeChange
         )
     {
       if (lane <= m_numLanes)
@@ -795,7 +795,6 @@ namespace Scoreboard
       }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     static bool isNumeric(String str)
     {
       if (String.IsNullOrEmpty(str))
@@ -824,7 +823,7 @@ namespace Scoreboard
       return (pt.X & 0xffff) | (int)(tempY);
     }
 
-    private String buildMaxString(int numChars, [MarshalAs(UnmanagedType.U1)] bool multiWord)
+    private String buildMaxString(int numChars, bool multiWord)
     {
       String source = "Tai, BabiloniaRandyGardnerMarkSpitzMichaelPhelpsKaterinaDewittIanThorpeAleksandrPopovPietervan den HoogenbandJohnnyWeissmuller";
 

@@ -1,6 +1,5 @@
 using System;  // for String class
 using System.ComponentModel;
-using System.Runtime.InteropServices;
 using System.Text;  // for StringBuilder class
 using System.Windows.Forms;
 
@@ -60,8 +59,8 @@ namespace Scoreboard
     Container components;
 
     public SwissParser
-      ( [MarshalAs(UnmanagedType.U1)] bool bLane0,
-        [MarshalAs(UnmanagedType.U1)] bool bPlaceOrder,
+      ( bool bLane0,
+        bool bPlaceOrder,
         ushort numNameChars,
         ushort numClubChars)
     {
@@ -115,7 +114,7 @@ namespace Scoreboard
     // process each char
     // called by serial port event handler
     public static unsafe void ProcessRcvChr
-      ( [MarshalAs(UnmanagedType.U2)] char chr,
+      ( char chr,
         bool* eventChange,
         bool* heatChange,
         bool* laneChange,
@@ -243,7 +242,7 @@ namespace Scoreboard
       return m_Line[lane].sClub;
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected override void Dispose(bool disposing)
     {
       try
       {
@@ -281,7 +280,6 @@ namespace Scoreboard
 
     // update the names and clubs -- called w/ line number from
     // the serial port event handler
-    [return: MarshalAs(UnmanagedType.U1)]
     static bool updateName(uint line)
     {
       uint lane;

@@ -242,17 +242,16 @@ namespace Scoreboard
 
       if (m_bHeadings)
       {
-        ushort ui = m_numColumns;
-        m_laneHeading  = new Label[ui];
-        m_placeHeading = new Label[ui];
-        m_timeHeading  = new Label[ui];
+        m_laneHeading  = new Label[m_numColumns];
+        m_placeHeading = new Label[m_numColumns];
+        m_timeHeading  = new Label[m_numColumns];
         if (m_bNames)
         {
-          m_nameHeading = new Label[ui];
+          m_nameHeading = new Label[m_numColumns];
         }
         if (m_bCountries || m_bClubs)
         {
-          m_clubHeading = new Label[ui];
+          m_clubHeading = new Label[m_numColumns];
         }
 
         for (idx = 0; idx < m_numColumns; ++idx)
@@ -609,11 +608,10 @@ namespace Scoreboard
     // alternate even/odd row colors
     unsafe private Color lineColor(bool* even)
     {
-      bool lclEven = *even;
-      Color color = (lclEven)
+      Color color = (*even)
         ? m_colorEven
         : m_colorOdd;
-      *even = !lclEven;
+      *even = !*even;
 
       return color;
     }
@@ -625,15 +623,12 @@ namespace Scoreboard
     }
 
     // mouse down event -- allow moving w/o a border
-    unsafe private void ScbdForm_MouseDown(object sender, MouseEventArgs e)
+    private void ScbdForm_MouseDown(object sender, MouseEventArgs e)
     {
-      Point p = e.Location;
-      IntPtr pointer = Handle;
-      int lparam = pointToLparam(p);
       Capture = false;
       SendMessageW
-        ( pointer,
-          WM_NCLBUTTONDOWN, new IntPtr(HTCAPTION), new IntPtr(lparam));
+        ( Handle,
+          WM_NCLBUTTONDOWN, new IntPtr(HTCAPTION), new IntPtr(pointToLparam(e.Location)));
     }
 
     // event specific PAINT method - there is one of these for
@@ -819,22 +814,20 @@ namespace Scoreboard
 
     private static int pointToLparam(Point pt)
     {
-      uint tempY = (uint)(pt.Y << 16);
-      return (pt.X & 0xffff) | (int)(tempY);
+      return (pt.X & 0xffff) | (pt.Y << 16);
     }
 
     private String buildMaxString(int numChars, bool multiWord)
     {
       String source = "Tai, BabiloniaRandyGardnerMarkSpitzMichaelPhelpsKaterinaDewittIanThorpeAleksandrPopovPietervan den HoogenbandJohnnyWeissmuller";
 
-      String t1 = (multiWord)
+      String res = (multiWord)
         ? source.Substring(0, numChars)
         : source.Substring(5, numChars);
 
-      String res = t1;
       if (m_bCapitalize)
       {
-        res = t1.ToUpper();
+        res = res.ToUpper();
       }
       return res;
     }

@@ -287,7 +287,6 @@ namespace Scoreboard
       bool res = false;
 
       lineData = m_Line[line];
-      lane = 0;
 
       if (UInt32.TryParse(lineData.sLane, out lane) &&
           (lane < MAX_LINES))
@@ -358,7 +357,6 @@ namespace Scoreboard
         }
         else
         {
-          idx = *offset;
           res = msg.Substring(idx, eidx - idx).Trim();
           *offset = eidx + 1;
         }

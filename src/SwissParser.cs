@@ -1,6 +1,5 @@
 using System;  // for String class
 using System.ComponentModel;
-using System.Text;  // for StringBuilder class
 using System.Windows.Forms;
 
 namespace Scoreboard
